@@ -106,7 +106,7 @@ namespace Verse
         {
             if (saving)
                 node.Add(new XElement(label, value));
-            else if (node != null)
+            else
                 value = node.Element(label) is XElement e ? (T)GameHost.Parse(typeof(T), e.Value) : defaultValue;
         }
     }
