@@ -7,13 +7,11 @@
  */
 using UnityEngine;
 using Verse;
-using System.Linq;
 
 namespace ElectricStonecutting
 {
     public class ElectricStonecuttingSettings : ModSettings
     {
-        public ElectricStonecuttingSettings(){}
         public int researchCost = 500;
         public bool disableResearch = false;
 
